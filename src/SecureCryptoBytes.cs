@@ -86,8 +86,7 @@ internal class SecureCryptoBytes
 		int iterationCount = 65536;
 		int blockSize = 8;
 		int parallelism = 1;
-		// Non-ASCII characters become '?', so such passwords can derive the same key.
-		byte[] bytes = Encoding.ASCII.GetBytes(password);
+		byte[] bytes = Encoding.UTF8.GetBytes(password);
 		return SCrypt.Generate(bytes, salt, iterationCount, blockSize, parallelism, 32);
 	}
 }

@@ -102,21 +102,25 @@ namespace CsCodeEncryptor.Tests
 		[Fact]
 		public void DecryptRejectsWrongKeyShortAndTamperedData()
 		{
-			CodeEncryptor encryptor = WithKey("secret");
+			// Both passwords are non-ASCII and of the same length, so each character must count.
+			CodeEncryptor encryptor = WithKey("пароль");
 			encryptor.SetData("tamper me");
 			Assert.True(encryptor.Encrypt());
-			byte[] encrypted = encryptor.GetEncryptData();
-			CodeEncryptor decryptor = WithKey("wrong");
-			decryptor.SetEncryptData(encrypted);
+			string encrypted = encryptor.GetEncryptDataBase64();
+			CodeEncryptor decryptor = WithKey("секрет");
+			decryptor.SetEncryptDataBase64(encrypted);
+			Assert.False(decryptor.Decrypt());
+			// The failed try leaves the loaded data as it was.
+			decryptor.SetKey("пароль");
+			Assert.True(decryptor.Decrypt());
+			Assert.Equal(encrypted, decryptor.GetEncryptDataBase64());
+
+			byte[] tampered = encryptor.GetCopiedEncryptData();
+			tampered[33] ^= 1;
+			decryptor.SetEncryptData(tampered);
 			Assert.False(decryptor.Decrypt());
 
 			decryptor.SetEncryptData(new byte[47]);
-			Assert.False(decryptor.Decrypt());
-
-			byte[] tampered = (byte[])encrypted.Clone();
-			tampered[33] ^= 1;
-			decryptor.SetKey("secret");
-			decryptor.SetEncryptData(tampered);
 			Assert.False(decryptor.Decrypt());
 		}
 

@@ -256,19 +256,18 @@ namespace CsCodeEncryptor
             int A = 12_595_025 - (sbyte)_AES_IV[16];
 			int B = (sbyte)_AES_IV[0];
 			
-			for (int i = 0; i < this._encData.Length - 48; i++)
+			byte[] encData = this.GetCopiedEncryptData();
+			for (int i = 0; i < encData.Length - 48; i++)
 			{
 				B *= A;
 				// Order matters: A must absorb the still-scrambled byte, as in EncryptCore, before
 				// the XOR restores it.
-				A ^= (sbyte)this._encData[32 + i];
-				// The buffer is unscrambled in place, so _encData no longer holds the scrambled
-				// form afterward and calling this twice fails.
-				this._encData[32 + i] ^= (byte)B;
+				A ^= (sbyte)encData[32 + i];
+				encData[32 + i] ^= (byte)B;
 			}
             byte[] _AES_Key;
             // The derived key is passed back in so the expensive scrypt step is not repeated.
-            byte[] array2 = SecureCryptoBytes.Decrypt(this._encData, this._key, out _AES_Key,_AES_IV);
+            byte[] array2 = SecureCryptoBytes.Decrypt(encData, this._key, out _AES_Key,_AES_IV);
 			if (array2 == null) return null;
             return array2;
         }
