@@ -8,37 +8,37 @@ internal class SecureCryptoBytes
 {
 	private const int SaltSize = 16;
 	private const int KeySize = 32;
-	private const int nonceSize = 12;
+	private const int NonceSize = 12;
 	private const int TagSize = 16;
 	public static byte[] Encrypt(byte[] inputData, string password, out byte[] aesKey)
 	{
 		aesKey = null;
 		ArgumentNullException.ThrowIfNull(inputData, "inputData");
 		ArgumentNullException.ThrowIfNull(password, "password");
-		byte[] array = new byte[16];
-		RandomNumberGenerator.Fill(array);
-		byte[] array2 = new byte[12];
-		RandomNumberGenerator.Fill(array2);
-		byte[] aesKey2 = GetAesKey(password, array);
+		byte[] salt = new byte[16];
+		RandomNumberGenerator.Fill(salt);
+		byte[] nonce = new byte[12];
+		RandomNumberGenerator.Fill(nonce);
+		byte[] aesKey2 = GetAesKey(password, salt);
 		aesKey = aesKey2;
 		using (MemoryStream memoryStream = new MemoryStream())
 		{
 			// Layout: salt(16) | nonce(12) | 4 salt bytes | ciphertext | tag(16), so the output is
 			// always input length plus 48.
-			memoryStream.Write(array, 0, array.Length);
-			memoryStream.Write(array2, 0, array2.Length);
+			memoryStream.Write(salt, 0, salt.Length);
+			memoryStream.Write(nonce, 0, nonce.Length);
 			// Filler so the ciphertext starts at offset 32; Decrypt skips bytes 28..31 and never
 			// checks them.
-			memoryStream.Write(array, 8, 4);
-			byte[] array3 = new byte[16];
-			byte[] array4 = new byte[inputData.Length];
+			memoryStream.Write(salt, 8, 4);
+			byte[] tag = new byte[16];
+			byte[] cipherText = new byte[inputData.Length];
 			// The tag size must match the 16 used for the tag buffer and by Decrypt.
 			using (AesGcm aesGcm = new AesGcm(aesKey2, 16))
 			{
-				aesGcm.Encrypt(array2, inputData, array4, array3);
-				memoryStream.Write(array4);
+				aesGcm.Encrypt(nonce, inputData, cipherText, tag);
+				memoryStream.Write(cipherText);
 			}
-			memoryStream.Write(array3);
+			memoryStream.Write(tag);
 			memoryStream.Flush();
 			return memoryStream.ToArray();
 		}
@@ -55,23 +55,23 @@ internal class SecureCryptoBytes
 		{
 			return null;
 		}
-		byte[] subArray = inputData[..16];
-		byte[] subArray2 = inputData[16..28];
-		byte[] subArray3 = inputData[32..(inputData.Length - 16)];
-		byte[] subArray4 = inputData[(inputData.Length - 16)..];
+		byte[] salt = inputData[..16];
+		byte[] nonce = inputData[16..28];
+		byte[] cipherText = inputData[32..(inputData.Length - 16)];
+		byte[] tag = inputData[(inputData.Length - 16)..];
 		// A caller-supplied key skips the scrypt step, and then the aesKey out value stays null.
-		byte[] array = setAesKey;
-		if (array == null)
+		byte[] key = setAesKey;
+		if (key == null)
 		{
-			array = GetAesKey(password, subArray);
-			aesKey = array;
+			key = GetAesKey(password, salt);
+			aesKey = key;
 		}
 		try
 		{
-			byte[] array2 = new byte[subArray3.Length];
-			using AesGcm aesGcm = new AesGcm(array, 16);
-			aesGcm.Decrypt(subArray2, subArray3, subArray4, array2);
-			return array2;
+			byte[] plainText = new byte[cipherText.Length];
+			using AesGcm aesGcm = new AesGcm(key, 16);
+			aesGcm.Decrypt(nonce, cipherText, tag, plainText);
+			return plainText;
 		}
 		catch (CryptographicException)
 		{
