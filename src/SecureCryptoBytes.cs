@@ -15,12 +15,11 @@ internal class SecureCryptoBytes
 		aesKey = null;
 		ArgumentNullException.ThrowIfNull(inputData, "inputData");
 		ArgumentNullException.ThrowIfNull(password, "password");
-		byte[] salt = new byte[16];
+		byte[] salt = new byte[SaltSize];
 		RandomNumberGenerator.Fill(salt);
-		byte[] nonce = new byte[12];
+		byte[] nonce = new byte[NonceSize];
 		RandomNumberGenerator.Fill(nonce);
-		byte[] aesKey2 = GetAesKey(password, salt);
-		aesKey = aesKey2;
+		aesKey = GetAesKey(password, salt);
 		using (MemoryStream memoryStream = new MemoryStream())
 		{
 			// Layout: salt(16) | nonce(12) | 4 salt bytes | ciphertext | tag(16), so the output is
@@ -30,10 +29,10 @@ internal class SecureCryptoBytes
 			// Filler so the ciphertext starts at offset 32; Decrypt skips bytes 28..31 and never
 			// checks them.
 			memoryStream.Write(salt, 8, 4);
-			byte[] tag = new byte[16];
+			byte[] tag = new byte[TagSize];
 			byte[] cipherText = new byte[inputData.Length];
 			// The tag size must match the 16 used for the tag buffer and by Decrypt.
-			using (AesGcm aesGcm = new AesGcm(aesKey2, 16))
+			using (AesGcm aesGcm = new AesGcm(aesKey, TagSize))
 			{
 				aesGcm.Encrypt(nonce, inputData, cipherText, tag);
 				memoryStream.Write(cipherText);
@@ -55,10 +54,10 @@ internal class SecureCryptoBytes
 		{
 			return null;
 		}
-		byte[] salt = inputData[..16];
-		byte[] nonce = inputData[16..28];
-		byte[] cipherText = inputData[32..(inputData.Length - 16)];
-		byte[] tag = inputData[(inputData.Length - 16)..];
+		byte[] salt = inputData[..SaltSize];
+		byte[] nonce = inputData[SaltSize..(SaltSize + NonceSize)];
+		byte[] cipherText = inputData[32..(inputData.Length - TagSize)];
+		byte[] tag = inputData[(inputData.Length - TagSize)..];
 		// A caller-supplied key skips the scrypt step, and then the aesKey out value stays null.
 		byte[] key = setAesKey;
 		if (key == null)
@@ -69,7 +68,7 @@ internal class SecureCryptoBytes
 		try
 		{
 			byte[] plainText = new byte[cipherText.Length];
-			using AesGcm aesGcm = new AesGcm(key, 16);
+			using AesGcm aesGcm = new AesGcm(key, TagSize);
 			aesGcm.Decrypt(nonce, cipherText, tag, plainText);
 			return plainText;
 		}
@@ -87,6 +86,6 @@ internal class SecureCryptoBytes
 		int blockSize = 8;
 		int parallelism = 1;
 		byte[] bytes = Encoding.UTF8.GetBytes(password);
-		return SCrypt.Generate(bytes, salt, iterationCount, blockSize, parallelism, 32);
+		return SCrypt.Generate(bytes, salt, iterationCount, blockSize, parallelism, KeySize);
 	}
 }
