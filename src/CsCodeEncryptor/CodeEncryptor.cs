@@ -218,15 +218,15 @@ namespace CsCodeEncryptor
 			{
 				return false;
             }
-            byte[] _AES_Key;
-            data = SecureCryptoBytes.Encrypt(data, this._key, out _AES_Key);
+            byte[] aesKey;
+            data = SecureCryptoBytes.Encrypt(data, this._key, out aesKey);
 
 
 			// The scramble covers only the ciphertext region, from offset 32 up to the tag; the 48
 			// header and tag bytes stay untouched. It is seeded from derived-key bytes, so it can
 			// be undone only after scrypt runs again with the stored salt.
-			int A = 12_595_025 - (sbyte)_AES_Key[16];
-			int B = (sbyte)_AES_Key[0];
+			int A = 12_595_025 - (sbyte)aesKey[16];
+			int B = (sbyte)aesKey[0];
 			for (int i = 0; i < data.Length - 48; i++)
 			{
 				B *= A;
@@ -245,16 +245,16 @@ namespace CsCodeEncryptor
 			{
 				return null;
             }
-			byte[] _AES_IV;
+			byte[] aesKey;
             // This first call is made only to re-derive the key; its result is ignored because the
             // data is still scrambled and tag verification fails.
-            SecureCryptoBytes.Decrypt(this._encData, this._key, out _AES_IV);
+            SecureCryptoBytes.Decrypt(this._encData, this._key, out aesKey);
 			// The key is null only when the input is under 48 bytes.
-			if (_AES_IV == null) return null;
+			if (aesKey == null) return null;
 
 
-            int A = 12_595_025 - (sbyte)_AES_IV[16];
-			int B = (sbyte)_AES_IV[0];
+            int A = 12_595_025 - (sbyte)aesKey[16];
+			int B = (sbyte)aesKey[0];
 			
 			byte[] encData = this.GetCopiedEncryptData();
 			for (int i = 0; i < encData.Length - 48; i++)
@@ -265,11 +265,8 @@ namespace CsCodeEncryptor
 				A ^= (sbyte)encData[32 + i];
 				encData[32 + i] ^= (byte)B;
 			}
-            byte[] _AES_Key;
             // The derived key is passed back in so the expensive scrypt step is not repeated.
-            byte[] array2 = SecureCryptoBytes.Decrypt(encData, this._key, out _AES_Key,_AES_IV);
-			if (array2 == null) return null;
-            return array2;
+            return SecureCryptoBytes.Decrypt(encData, this._key, out _, aesKey);
         }
 	}
 }
