@@ -31,7 +31,6 @@ internal class SecureCryptoBytes
 			memoryStream.Write(salt, 8, 4);
 			byte[] tag = new byte[TagSize];
 			byte[] cipherText = new byte[inputData.Length];
-			// The tag size must match the 16 used for the tag buffer and by Decrypt.
 			using (AesGcm aesGcm = new AesGcm(aesKey, TagSize))
 			{
 				aesGcm.Encrypt(nonce, inputData, cipherText, tag);
